@@ -16,6 +16,8 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 
+[assembly: MelonInfo(typeof(CoilHead.CoilHeadMod), "Coilhead mod", "1.2.5", null)]
+
 namespace CoilHead;
 
 /// <summary>
