@@ -29,8 +29,8 @@ internal sealed class PoseLock
 		if (outgoing) _outgoing = this;
 	}
 
-	// A hold ends by itself when its seconds run out or when it goes half a second unrenewed. A
-	// millisecond of slack absorbs clock rounding, so a hold for the rest of a countdown lasts it.
+	// A hold ends by itself when its seconds run out or when it goes half a second unrenewed; a
+	// millisecond of slack absorbs clock rounding.
 	internal bool Active
 	{
 		get

@@ -1,5 +1,5 @@
-// Stand-in host: loads a mod as MelonLoader does and plays the game's part (the local player, NPCs,
-// a Fusion lobby) at 60 frames a second, driven by the typed commands in the README.
+// Stand-in host: loads a mod as MelonLoader does and plays the game's part at 60 frames a second,
+// driven by the typed commands in the README.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

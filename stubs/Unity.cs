@@ -155,8 +155,7 @@ namespace UnityEngine
 		public float widthMultiplier;
 		public int positionCount;
 		public Color startColor, endColor;
-		public Vector3[] Positions = [];
-		public void SetPositions(Vector3[] positions) => Positions = positions;
+		public void SetPositions(Vector3[] positions) { }
 	}
 
 	public sealed class Material : Object

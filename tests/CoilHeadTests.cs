@@ -12,9 +12,9 @@ namespace CoilHead;
 public sealed class CoilHeadTests
 {
 	// Runs the host and returns what it printed; saved settings are dropped unless kept.
-	private static string Run(string commands, bool keepSettings = false, Action? before = null)
+	private static string Run(string commands, bool keepSettings = false, Action before = null)
 	{
-		if (!keepSettings) File.Delete("UserData/MelonPreferences.cfg");
+		if (!keepSettings && File.Exists("UserData/MelonPreferences.cfg")) File.Delete("UserData/MelonPreferences.cfg");
 		StringWriter output = new();
 		Console.SetOut(output);
 		Host.Start(typeof(CoilHeadMod).Assembly.Location);
