@@ -8,8 +8,8 @@ using UnityEngine.UI;
 namespace CoilHead;
 
 /// <summary>
-/// A person-sized line rectangle around each watcher, facing the local head. Each watcher keeps
-/// its own line, kept across frames and scene loads.
+/// A person-sized line rectangle around each watcher, facing the local head. Each watcher has
+/// its own line, kept across frames and scene loads, as the HUD is.
 /// </summary>
 internal sealed class WatcherOutline : IDisposable
 {

@@ -122,7 +122,7 @@ public static class Host
 				Console.WriteLine($"menu: {label?.ElementName} {label?.ElementColor}");
 				Console.WriteLine("hud: " + (UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault()?.text ?? "hidden"));
 				Console.WriteLine($"outlines: {lines.Length} {string.Join(" ", lines.Select(l => l.startColor).Distinct())}");
-				Console.WriteLine($"body head: {_body.position} headset: {Player.Head.position}");
+				Console.WriteLine($"body head: {_body.position} avatar: {_bone.position} headset: {Player.Head.position}");
 				if (NetworkInfo.HasServer) Console.WriteLine($"sent head: {Sent.HeadPosition} published: {string.Join(" ", NetworkPlayer.Players[0].Metadata.Values)}");
 				foreach (var (key, value) in Peers) Console.WriteLine($"peer {key} head: {value.Player.RigManager!.physicsRig!.head!.position}");
 				break;
@@ -141,8 +141,8 @@ public static class Host
 	{
 		Time.realtimeSinceStartupAsDouble = ++_frame / 60.0;
 		Time.unscaledTime = (float)Time.realtimeSinceStartupAsDouble;
-		_body.position = _bone.position = Player.Head.position;
-		_body.rotation = _bone.rotation = Player.Head.rotation;
+		_bone.position = _body.position = Player.Head.position;
+		_bone.rotation = _body.rotation = Player.Head.rotation;
 		if (NetworkInfo.HasServer)
 		{
 			Sent.ReadSkeleton();

@@ -53,7 +53,7 @@ public sealed class CoilHeadTests
 	{
 		string[] status = Run("menu Enable Coilhead\nnpc a 0 3 180\nwait 3\nhead 1 0 0\nwait 0.5\nstatus\nnpc a 0 3 0\nwait 0.5\nstatus").Split("menu: ");
 		Assert.StartsWith("FROZEN  /  19.0s  /  1 watching", status[1]);
-		Assert.Contains("body head: (0.00, 1.60, 0.00) headset: (1.00, 1.60, 0.00)", status[1]);
+		Assert.Contains("body head: (0.00, 1.60, 0.00) avatar: (0.00, 1.60, 0.00) headset: (1.00", status[1]);
 		Assert.StartsWith("FREE  /  COUNTDOWN", status[2]);
 		Assert.Contains("body head: (1.00, 1.60, 0.00)", status[2]);
 	}
