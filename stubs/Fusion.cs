@@ -42,7 +42,7 @@ namespace LabFusion.Entities
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ReadSkeleton()
 		{
-			HeadPosition = Player.Head!.position;
+			HeadPosition = Player.Head.position;
 			HeadRotation = Player.Head.rotation;
 		}
 	}
