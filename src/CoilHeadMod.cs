@@ -7,12 +7,7 @@ using Il2CppSLZ.Marrow;
 using Il2CppSLZ.Marrow.AI;
 using Il2CppSLZ.Marrow.Input;
 using Il2CppSLZ.Marrow.Utilities;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Attributes;
-using Il2CppInterop.Runtime.Injection;
-using Il2CppSystem.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 

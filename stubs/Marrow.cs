@@ -1,5 +1,4 @@
-// Stand-in for the game's Marrow types and Il2CppInterop: the fields the mod reads. Each imported
-// Il2Cpp namespace holds one type so that the import resolves.
+// Stand-in for the game's Marrow types and Il2CppInterop: the fields the mod reads.
 using System;
 using Il2CppSLZ.Marrow.Input;
 using UnityEngine;
@@ -64,19 +63,4 @@ namespace Il2CppInterop.Runtime
 	{
 		public static Type Of<T>() => typeof(T);
 	}
-}
-
-namespace Il2CppInterop.Runtime.Attributes
-{
-	public sealed class HideFromIl2CppAttribute : Attribute { }
-}
-
-namespace Il2CppInterop.Runtime.Injection
-{
-	public static class ClassInjector { }
-}
-
-namespace Il2CppSystem.Reflection
-{
-	public class MethodInfo { }
 }
