@@ -31,8 +31,7 @@ internal sealed class CountdownHud : IDisposable
 		if (root.parent != camera.transform) root.SetParent(camera.transform, false);
 		// At least 1.15 units out, and never closer than 0.3 past the near clip plane.
 		float distance = Math.Max(1.15f, camera.nearClipPlane + .3f);
-		Vector3 target = CornerPosition(camera, distance);
-		root.localPosition = target;
+		root.localPosition = CornerPosition(camera, distance);
 		root.localRotation = Quaternion.identity;
 		// Scale grows with distance so the apparent size stays the same. At 1.15, the 110-unit
 		// canvas is about 0.107 units wide.
@@ -44,7 +43,7 @@ internal sealed class CountdownHud : IDisposable
 		if (layer < 0) { Hide(); return; }
 		if (_layer != layer)
 		{
-			foreach (Transform child in _root!.GetComponentsInChildren<Transform>(true)) child.gameObject.layer = layer;
+			foreach (Transform child in _root.GetComponentsInChildren<Transform>(true)) child.gameObject.layer = layer;
 			_layer = layer;
 		}
 		// Text is rewritten only when the whole second changes. The last three seconds use a
