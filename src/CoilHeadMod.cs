@@ -21,8 +21,8 @@ namespace CoilHead;
 /// </summary>
 public sealed class CoilHeadMod : MelonMod
 {
-	private static readonly Color Gold = new(1f, .9f, .08f);
-	private static readonly Color Mint = new(.2f, 1f, .72f);
+	internal static readonly Color Gold = new(1f, .9f, .08f);
+	internal static readonly Color Mint = new(.2f, 1f, .72f);
 	private readonly WatchTimer _timer = new();
 	private readonly ModSettings _settings = new();
 	private readonly PoseLock _pose = new(null, message => MelonLogger.Warning(message), true);

@@ -13,7 +13,7 @@ internal sealed class ModSettings
 	private MelonPreferences_Entry<int> _freeze = null!, _cooldown = null!, _viewAngle = null!;
 	private MelonPreferences_Entry<OutlineColor> _color = null!;
 	// In the order of OutlineColor.
-	private static readonly Color[] Colors = [Color.red, new(1f, .9f, .08f), new(.2f, 1f, .72f), Color.white];
+	private static readonly Color[] Colors = [Color.red, CoilHeadMod.Gold, CoilHeadMod.Mint, Color.white];
 
 	internal void Load()
 	{
