@@ -23,8 +23,7 @@ internal sealed class RemoteFreeze
 	{
 		if (!NetworkInfo.HasServer) { _published = null; return; }
 		string state = $"{active},{frozen},{seconds}";
-		NetworkPlayer? local = NetworkPlayer.Players.Find(player => player.RigManager == Player.RigManager);
-		if (state == _published || local is null) return;
+		if (state == _published || NetworkPlayer.Players.Find(player => player.RigManager == Player.RigManager) is not { } local) return;
 		local.Metadata[Key] = _published = state;
 	}
 
